@@ -88,6 +88,7 @@ namespace hexfile_reader
 
                         case 0x03:
                         case 0x05:
+                            result.record_type = e_record_type.start_record;
                             break;
 
                         case 0x04:

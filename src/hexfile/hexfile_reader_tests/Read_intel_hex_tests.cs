@@ -38,6 +38,12 @@ namespace hexfile_reader_tests
             Assert.Equal("end_record 0 0 \nIHEX_ERROR_EOF", Read_all(":00000001FF\n"));
         }
 
+        [Fact]
+        public void Start_address_records_come_back_as_start_records()
+        {
+            Assert.Equal("start_record 0 0 \nstart_record 0 0 \ndata_record 100 2 AABB\nIHEX_ERROR_EOF", Read_all(":0400000300003800C1\n:04000005080001C12D\n:02010000AABB98"));
+        }
+
         [Theory]
         [InlineData("?00000001FF", "IHEX_ERROR_INVALID_RECORD")]
         [InlineData(":00000001FE", "IHEX_ERROR_INVALID_RECORD")]
